@@ -85,6 +85,11 @@ namespace AppServer
             return "\"" + name.Replace("\"", "\"\"") + "\"";
         }
 
+        static string[] ColumnNames(DataTable table)
+        {
+            return table.Columns.Cast<DataColumn>().Select(column => column.ColumnName).ToArray();
+        }
+
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Log("ProgramLogin", pDataIN.Take(1).ToArray());
@@ -128,7 +133,7 @@ namespace AppServer
         {
             Serve("AS_GetParams", ProviderName);
             DataTable columns = Run("SELECT * FROM " + Quote(ProviderName) + " LIMIT 0", new object[0]);
-            return string.Join(",", columns.Columns.Cast<DataColumn>().Select(column => column.ColumnName));
+            return string.Join(",", ColumnNames(columns));
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
@@ -146,8 +151,9 @@ namespace AppServer
             Serve("AS_ApplyUpdates", ProviderName, Delta, MaxErrors);
             DataTable delta = new DataTable();
             delta.ReadXml(new StringReader((string)Delta));
-            string sql = "INSERT INTO " + Quote(ProviderName) + " (" + string.Join(",", delta.Columns.Cast<DataColumn>().Select(column => Quote(column.ColumnName)))
-                + ") VALUES (" + string.Join(",", delta.Columns.Cast<DataColumn>().Select(column => "?")) + ")";
+            string[] columns = ColumnNames(delta);
+            string sql = "INSERT INTO " + Quote(ProviderName) + " (" + string.Join(",", columns.Select(Quote))
+                + ") VALUES (" + string.Join(",", columns.Select(column => "?")) + ")";
             string[] errors = delta.Rows.Cast<DataRow>().Select(row =>
             {
                 try { Run(sql, row.ItemArray); return null; }
