@@ -66,21 +66,22 @@ namespace ComServiceBridge
         }
 
         /// <summary>
-        /// Replaces the channel every time it is called. The channel it replaces is not closed
-        /// here.
+        /// Replaces the channel every time it is called, aborting the channel it replaces.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) (com as IClientChannel).Abort();
             com = new ServiceWrapper<IRemoteAppServer>(valueA, valueB).Channel;
         }
 
         #region IAppServer Members
 
         /// <summary>
-        /// A failed connection or timeout triggers one reconnect and retry. An exception from the
-        /// retry is not caught here and reaches the COM caller as it is.
+        /// A failed connection triggers one reconnect and retry. An exception from the retry is not
+        /// caught here and reaches the COM caller as it is. A timeout is not retried, as the server
+        /// may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -105,12 +106,9 @@ namespace ComServiceBridge
                 if (Result == null) return System.DBNull.Value;
                 else return Result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-                Result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Result == null) return System.DBNull.Value;
-                else return Result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -558,8 +556,8 @@ namespace ComServiceBridge
         }
 
         /// <summary>
-        /// Communication failures and timeouts reconnect and retry once with the same input. Faults
-        /// are not retried.
+        /// Communication failures reconnect and retry once with the same input. Faults and timeouts
+        /// are not retried, as a timed-out statement may already have run on the server.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -599,20 +597,9 @@ namespace ComServiceBridge
 
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] LDataIN1;
-                int iRetVal1;
-
-                object[] LDataOUT1;
-
-                LDataIN1 = (object[])pDataIN;
-                iRetVal1 = com.EjecutarSQL(LDataIN1, out LDataOUT1, out pStError);
-                pDataOUT = LDataOUT1;
-
-                return iRetVal1;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

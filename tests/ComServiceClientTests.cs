@@ -11,6 +11,7 @@ using Xunit;
 public class ComServiceClientTests
 {
     const string Address = "net.tcp://localhost:8732/AppServer";
+    const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
     static ServiceHost host = RemoteAppServer.Open(Address);
 
     static ComServiceClient Connect(string password = "clave")
@@ -101,6 +102,9 @@ public class ComServiceClientTests
             client.AS_Execute("escritura", "DELETE FROM escritura WHERE id = ?", ref param, ref owner);
             Assert.Contains("UNIQUE", (string)client.AS_ApplyUpdates("escritura", writer.ToString(), -1, out errors, ref owner));
             Assert.Equal(1, errors);
+            // Mono reports the dropped session as a timeout: the server may have applied the delta.
+            Restart();
+            Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => client.AS_ApplyUpdates("escritura", writer.ToString(), -1, out errors, ref owner)).Message);
         }
     }
 
@@ -128,6 +132,8 @@ public class ComServiceClientTests
             string error;
             Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT * FROM nada" }, out dataOut, out error));
             Assert.Contains("nada", error);
+            Restart();
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO consulta VALUES (3)" }, out dataOut, out error)).Message);
         }
     }
 
@@ -187,8 +193,6 @@ public class ComServiceClientTests
             object param = DBNull.Value, owner = null;
             client.AS_GetRecords("reconexion", -1, out recs, 0, null, ref param, ref owner);
             Assert.Equal(0, recs);
-            Restart();
-            Assert.Single(Sql(client, "SELECT 1"));
         }
     }
 
@@ -196,7 +200,7 @@ public class ComServiceClientTests
     [Fact]
     public void CallsThatDoNotRetryReportTheFailure()
     {
-        const string Expected = "System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        const string Expected = "System.TimeoutException" + Inactivity;
         using (ComServiceClient client = Connect())
         {
             Restart();
