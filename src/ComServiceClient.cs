@@ -37,8 +37,8 @@ namespace ComServiceBridge
         /// <summary>
         /// Kept from Set_Appserver so a reconnect can rebuild the channel with the same two values.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_endpointConfigurationName;
+        string g_remoteAddress;
 
         public ComServiceClient()
         {
@@ -54,7 +54,7 @@ namespace ComServiceBridge
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_endpointConfigurationName, g_remoteAddress);
             // If the login hits a communication failure or timeout, ProgramLogin returns 0 rather
             // than throwing, so the retry that follows runs on the new channel anyway.
             int iResult = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
@@ -68,12 +68,12 @@ namespace ComServiceBridge
         /// <summary>
         /// Replaces the channel every time it is called, aborting the channel it replaces.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string endpointConfigurationName, string remoteAddress)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_endpointConfigurationName = endpointConfigurationName;
+            g_remoteAddress = remoteAddress;
             if (com != null) (com as IClientChannel).Abort();
-            com = new ServiceWrapper<IRemoteAppServer>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IRemoteAppServer>(endpointConfigurationName, remoteAddress).Channel;
         }
 
         #region IAppServer Members

@@ -11,7 +11,7 @@ namespace ComServiceBridge
     [Guid("1ED220ED-61F6-43B0-86AA-F05C7FA9E855")]
     public interface IComServiceClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string endpointConfigurationName, string remoteAddress);
         Int32 ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         Int32 Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
