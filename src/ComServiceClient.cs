@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
 using Midas;
-using System.ServiceModel.Channels;
 using KactusDiscovery;
 using ComServiceBridge.ServiceReference;
 
@@ -193,8 +192,7 @@ namespace ComServiceBridge
 
             try
             {
-                object retval = com.AS_DataRequest(ProviderName, objData);
-                return retval;
+                return com.AS_DataRequest(ProviderName, objData);
             }
             catch (FaultException ex)
             {
@@ -203,8 +201,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retval = com.AS_DataRequest(ProviderName, objData);
-                return retval;
+                return com.AS_DataRequest(ProviderName, objData);
             }
             catch (TimeoutException ex)
             {
@@ -220,8 +217,7 @@ namespace ComServiceBridge
         {
             try
             {
-                object retval = com.AS_GetProviderNames();
-                return retval;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -230,8 +226,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retval = com.AS_GetProviderNames();
-                return retval;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -247,8 +242,7 @@ namespace ComServiceBridge
         {
             try
             {
-                object retval = com.AS_GetParams(ProviderName, ref OwnerData);
-                return retval;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -257,8 +251,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retval = com.AS_GetParams(ProviderName, ref OwnerData);
-                return retval;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -274,8 +267,7 @@ namespace ComServiceBridge
         {
             try
             {
-                object retval = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return retval;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -284,8 +276,7 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retval = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return retval;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -424,8 +415,7 @@ namespace ComServiceBridge
         {
             try
             {
-                DateTime dFechaServidor = com.BuscarFechaServidor();
-                return dFechaServidor;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -506,10 +496,8 @@ namespace ComServiceBridge
             try
             {
                 object[] LDataIN = (object[])pDataIN;
-                int iRetVal;
 
-                iRetVal = com.GenerarRMT(LDataIN);
-                return iRetVal;
+                return com.GenerarRMT(LDataIN);
             }
             catch (FaultException ex)
             {
@@ -582,20 +570,12 @@ namespace ComServiceBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] LDataIN1;
-                int iRetVal1;
+                // The cast is repeated here, as LDataIN does not count as assigned in this handler.
+                LDataIN = (object[])pDataIN;
+                iRetVal = com.EjecutarSQL(LDataIN, out LDataOUT, out pStError);
+                pDataOUT = LDataOUT;
 
-                object[] LDataOUT1;
-
-                // The cast is repeated here because LDataIN from the try block is out of scope in
-                // this handler.
-                LDataIN1 = (object[])pDataIN;
-                iRetVal1 = com.EjecutarSQL(LDataIN1, out LDataOUT1, out pStError);
-                pDataOUT = LDataOUT1;
-
-                return iRetVal1;
-
-
+                return iRetVal;
             }
             catch (TimeoutException ex)
             {
